@@ -288,7 +288,7 @@ namespace IxviTra
                         int Num = output[75];
                         if (Num == 255)
                         {
-                            MonitorInfor.SerialNumber = a.Substring(77, 11).Trim().Replace("\0", string.Empty).Replace("?", string.Empty);
+                            MonitorInfor.SerialNumber = a.Substring(77, 13).Trim().Replace("\0", string.Empty).Replace("?", string.Empty);
                         }
                         else
                         {

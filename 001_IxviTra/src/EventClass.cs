@@ -10,6 +10,7 @@ using System;
 using System.Diagnostics;
 using Microsoft.Win32;
 using System.Windows.Forms;
+using SystemDeviceDetector;
 
 namespace IxviTra
 {
