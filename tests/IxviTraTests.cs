@@ -32,24 +32,18 @@ namespace Tests
             }
         }
 
-        static Color[] Pixels(Bitmap Image)
+        static int[] Pixels(Bitmap Image)
         {
-            return Enumerable.Range(0, Image.Width * Image.Height).Select(i => Image.GetPixel(i % Image.Width, i / Image.Width)).ToArray();
+            return Enumerable.Range(0, Image.Width * Image.Height).Select(i => Image.GetPixel(i % Image.Width, i / Image.Width).ToArgb()).ToArray();
         }
 
         /// <summary>
-        /// The rightmost column that holds neither the background nor the black of the bitmap.
+        /// The rightmost column that holds neither the window colour nor the black of the bitmap.
         /// </summary>
         static int InkEnd(Bitmap Image)
         {
-            int End = 0;
-            for (int i = 0; i < Image.Width * Image.Height; i++)
-            {
-                int Argb = Image.GetPixel(i % Image.Width, i / Image.Width).ToArgb();
-                if (Argb != SystemColors.Window.ToArgb() && Argb != Color.Black.ToArgb())
-                    End = Math.Max(End, i % Image.Width);
-            }
-            return End;
+            int[] All = Pixels(Image);
+            return Enumerable.Range(0, All.Length).Where(i => All[i] != SystemColors.Window.ToArgb() && All[i] != Color.Black.ToArgb()).Max(i => i % Image.Width);
         }
 
         [Fact]
@@ -68,9 +62,9 @@ namespace Tests
             Assert.Equal(SystemColors.Window.ToArgb(), Selected.GetPixel(79, 19).ToArgb());
             Assert.Equal(Color.Black.ToArgb(), Selected.GetPixel(80, 19).ToArgb());
             Assert.Equal(Color.Black.ToArgb(), Plain.GetPixel(60, 19).ToArgb());
-            Assert.Contains(SystemColors.MenuHighlight.ToArgb(), Pixels(Selected).Select(p => p.ToArgb()));
-            Assert.DoesNotContain(Color.Red.ToArgb(), Pixels(Selected).Select(p => p.ToArgb()));
-            Assert.Contains(Color.Red.ToArgb(), Pixels(Plain).Select(p => p.ToArgb()));
+            Assert.Contains(SystemColors.MenuHighlight.ToArgb(), Pixels(Selected));
+            Assert.DoesNotContain(Color.Red.ToArgb(), Pixels(Selected));
+            Assert.Contains(Color.Red.ToArgb(), Pixels(Plain));
             Assert.True(InkEnd(Selected) > InkEnd(Plain), "the selected label is drawn bold, so wider");
         }
 
