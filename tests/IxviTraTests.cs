@@ -128,6 +128,8 @@ namespace Tests
             string Folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(Path.Combine(Folder, "card0-DP-1"));
             Directory.CreateDirectory(Path.Combine(Folder, "card0-HDMI-A-1"));
+            // A monitor whose key can't be opened: its "edid" can't be read.
+            Directory.CreateDirectory(Path.Combine(Folder, "card0-DVI-D-1", "edid"));
             File.WriteAllBytes(Path.Combine(Folder, "card0-DP-1", "edid"), Unnamed);
             File.WriteAllBytes(Path.Combine(Folder, "card0-HDMI-A-1", "edid"), Named);
             Environment.SetEnvironmentVariable("IXVITRA_MONITORS", Folder);

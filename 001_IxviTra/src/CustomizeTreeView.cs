@@ -39,6 +39,9 @@ namespace IxviTra
             }
             e.Graphics.FillRectangle(SystemBrushes.Window, r);
             TextRenderer.DrawText(e.Graphics, lblTree, nodeFont, r, foreColor, TextFormatFlags.Default);
+            // The bold font was made for this one draw.
+            if (e.Node == e.Node.TreeView.SelectedNode)
+                nodeFont.Dispose();
         }
     }
 }

@@ -3,8 +3,8 @@
  * MonitorInforStruct records. GetEDID walks display adapters and their outputs with
  * EnumDisplayDevices. On the first output that is attached to the desktop and is not mirroring, it
  * calls GetActualEDID, which opens the hardware registry key of every present monitor-class device
- * and passes it to PullEDID. PullEDID decodes fixed byte offsets of the standard EDID layout, and
- * that single pass already covers all monitors.
+ * and passes each key it can open to PullEDID. PullEDID decodes fixed byte offsets of the standard
+ * EDID layout, and that single pass already covers all monitors.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -45,6 +45,10 @@ namespace IxviTra
         private const uint DICS_FLAG_GLOBAL = 0x00000001;
         private const uint DIREG_DEV = 0x00000001;
         private const Int32 KEY_READ = 0x20019;
+        /// <summary>
+        /// What SetupDiOpenDevRegKey returns for a device key it cannot open.
+        /// </summary>
+        private static readonly UIntPtr INVALID_HANDLE_VALUE = new UIntPtr(UIntPtr.Size == 8 ? ulong.MaxValue : uint.MaxValue);
 
         // values for the fields in the display_device struct
         public struct DISPLAY_DEVICE
@@ -117,6 +121,9 @@ namespace IxviTra
                         IntPtr DeviceInfoSet, // Device info, DIF
                         [MarshalAs(UnmanagedType.LPStr)] string MachineName,
                         IntPtr Reserved);
+
+        [DllImport("setupapi.dll")]
+        internal static extern bool SetupDiDestroyDeviceInfoList(IntPtr DeviceInfoSet);
 
         [DllImport("setupapi.dll", SetLastError = true)]
         internal static extern int SetupDiEnumDeviceInfo(
@@ -197,6 +204,8 @@ namespace IxviTra
                     d = new DISPLAY_DEVICE();
                     d.ByteCount = Marshal.SizeOf(typeof(DISPLAY_DEVICE));
                 }
+                Marshal.FreeHGlobal(GuidIntPtr);
+                SetupDiDestroyDeviceInfoList(hDevInfo);
                 return Monitors;
             }
             catch (Exception ex)
@@ -228,6 +237,9 @@ namespace IxviTra
                     if (SetupDiEnumDeviceInfo(hDevInfo, i, ref deviceInfoData) > 0)
                     {
                         UIntPtr hDevRegKey = SetupDiOpenDevRegKey(hDevInfo, ref deviceInfoData, Convert.ToInt32(DIREG_DEV), 0, Convert.ToInt32(DIREG_DEV), KEY_READ);
+                        // A device whose key cannot be opened has no EDID to read and is skipped.
+                        if (hDevRegKey == INVALID_HANDLE_VALUE)
+                            continue;
                         // PullEDID yields null when the key holds no EDID value, so such devices
                         // add nothing.
                         MonitorInforStruct Monitor = PullEDID(hDevRegKey);
@@ -239,6 +251,7 @@ namespace IxviTra
                     }
                 }
                 Marshal.FreeHGlobal(GuidIntPtr);
+                SetupDiDestroyDeviceInfoList(hDevInfo);
                 return true;
             }
             catch (Exception ex)

@@ -49,11 +49,13 @@ namespace IxviTra
                 catch { }
 
                 regKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, View);
-                RegistryKey regKeyCur = regKey.OpenSubKey(@"SYSTEM\CurrentControlSet\services\eventlog");
-                if (regKeyCur == null)
-                    return false;
-                else
-                    return true;
+                using (RegistryKey regKeyCur = regKey.OpenSubKey(@"SYSTEM\CurrentControlSet\services\eventlog"))
+                {
+                    if (regKeyCur == null)
+                        return false;
+                    else
+                        return true;
+                }
             }
             catch
             {

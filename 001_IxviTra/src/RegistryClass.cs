@@ -67,20 +67,22 @@ namespace IxviTra
                         break;
                 }
 
-                RegistryKey regKeyCur = regKey.OpenSubKey(subKey);
-                if (regKeyCur == null)
-                    return null;
-
-                try
+                using (RegistryKey regKeyCur = regKey.OpenSubKey(subKey))
                 {
-                    // Upper-casing does not change the lookup because registry value names are
-                    // case-insensitive; the null default separates a missing value from a present
-                    // one, and ToString turns a DWORD 5 into "5" but a multi-string into
-                    // "System.String[]".
-                    if (regKeyCur.GetValue(KeyName.ToUpper(), null) != null)
-                        return regKeyCur.GetValue(KeyName.ToUpper()).ToString();
+                    if (regKeyCur == null)
+                        return null;
+
+                    try
+                    {
+                        // Upper-casing does not change the lookup because registry value names are
+                        // case-insensitive; the null default separates a missing value from a present
+                        // one, and ToString turns a DWORD 5 into "5" but a multi-string into
+                        // "System.String[]".
+                        if (regKeyCur.GetValue(KeyName.ToUpper(), null) != null)
+                            return regKeyCur.GetValue(KeyName.ToUpper()).ToString();
+                    }
+                    catch { }
                 }
-                catch { }
 
                 return null;   
             }
@@ -93,7 +95,7 @@ namespace IxviTra
 
         /// <summary>
         /// Writes KeyValue under KeyName, creating the key when missing, then reads it back and
-        /// returns true only if object.Equals finds the stored value equal to the given one.
+        /// returns true only if the stored value equals the given one, arrays item by item.
         /// </summary>
         public static bool WriteRegistryKey(RegistryType RegistryType, string subKey, string KeyName, object KeyValue)
         {
@@ -133,24 +135,27 @@ namespace IxviTra
                 RegistryKey regKeyCur = regKey.OpenSubKey(subKey, true);
                 if (regKeyCur == null)
                 {
-                    // CreateSubKey also creates missing intermediate keys; its result is discarded
+                    // CreateSubKey also creates missing intermediate keys; its result is closed
                     // and the key is reopened writable.
-                    regKey.CreateSubKey(subKey);
+                    regKey.CreateSubKey(subKey).Close();
                     regKeyCur = regKey.OpenSubKey(subKey, true);
                 }
-                try
+                using (regKeyCur)
                 {
-                    // The registry type follows the object's type: an int round-trips as a DWORD
-                    // and compares equal, as does a string, but a byte[] comes back as a new array
-                    // that object.Equals does not treat as equal.
-                    regKeyCur.SetValue(KeyName, KeyValue);
-                    object ob = regKeyCur.GetValue(KeyName);
-                    if (object.Equals(ob, KeyValue))
-                        return true;
-                    else
-                        return false;
+                    try
+                    {
+                        // The registry type follows the object's type: an int round-trips as a
+                        // DWORD and compares equal, as does a string, and a byte[] or string[] comes
+                        // back as a new array that is compared item by item.
+                        regKeyCur.SetValue(KeyName, KeyValue);
+                        object ob = regKeyCur.GetValue(KeyName);
+                        if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(ob, KeyValue))
+                            return true;
+                        else
+                            return false;
+                    }
+                    catch { }
                 }
-                catch { }
 
                 // Reached when SetValue or GetValue throws, for example on denied access.
                 return false;
@@ -200,11 +205,13 @@ namespace IxviTra
                         break;
                 }
 
-                RegistryKey regKeyCur = regKey.OpenSubKey(Key);
-                if (regKeyCur == null)
-                    return null;
+                using (RegistryKey regKeyCur = regKey.OpenSubKey(Key))
+                {
+                    if (regKeyCur == null)
+                        return null;
 
-                return regKeyCur.GetSubKeyNames();
+                    return regKeyCur.GetSubKeyNames();
+                }
             }
             catch (System.Exception ex)
             {
@@ -311,7 +318,9 @@ namespace IxviTra
                     // A missing key makes OpenSubKey return null, and the resulting exception is
                     // swallowed so the search falls through; a child key that cannot be opened is
                     // skipped the same way inside its own call.
-                    string[] SubKeys = regKey.OpenSubKey(Key).GetSubKeyNames();
+                    RegistryKey regKeyCur = regKey.OpenSubKey(Key);
+                    string[] SubKeys = regKeyCur.GetSubKeyNames();
+                    regKeyCur.Close();
                     for (int i = 0; i < SubKeys.Length; i++)
                     {
                         string SubKey = SubKeys[i];

@@ -34,9 +34,12 @@ namespace SystemDeviceDetector
                 }
                 catch { }
 
-                if (RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView).OpenSubKey(@"SYSTEM\CurrentControlSet\services\eventlog") == null)
+                using (RegistryKey Reg = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView).OpenSubKey(@"SYSTEM\CurrentControlSet\services\eventlog"))
                 {
-                    return false;
+                    if (Reg == null)
+                    {
+                        return false;
+                    }
                 }
                 return true;
             }

@@ -111,48 +111,50 @@ namespace SystemDeviceDetector
         private bool GetDeviceInfo(string HardWareID)
         {
             bool ReturnValue = false;
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_PnPSignedDriver");
-
-            foreach (var queryObj in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_PnPSignedDriver"))
+            using (ManagementObjectCollection Drivers = searcher.Get())
             {
-                try
+                foreach (var queryObj in Drivers)
                 {
-                    TargetDevice.HardWareID = queryObj["HardWareID"].ToString();
-
-                    if (TargetDevice.HardWareID.Contains(HardWareID))
+                    try
                     {
-                        ReturnValue = true;
-                        foreach (PropertyData PD in queryObj.Properties)
+                        TargetDevice.HardWareID = queryObj["HardWareID"].ToString();
+
+                        if (TargetDevice.HardWareID.Contains(HardWareID))
                         {
-                            switch (PD.Name.ToUpper())
+                            ReturnValue = true;
+                            foreach (PropertyData PD in queryObj.Properties)
                             {
-                                case "DEVICENAME":
-                                    {
-                                        TargetDevice.DeviceName = PD.Value.ToString();
-                                        break;
-                                    }
-                                case "LOCATION":
-                                    {
-                                        TargetDevice.Location = PD.Value.ToString();
-                                        break;
-                                    }
-                                case "STARTED":
-                                    {
-                                        TargetDevice.Started = Convert.ToBoolean(PD.Value);
-                                        break;
-                                    }
-                                case "STATUS":
-                                    {
-                                        TargetDevice.Status = PD.Value.ToString();
-                                        break;
-                                    }
+                                switch (PD.Name.ToUpper())
+                                {
+                                    case "DEVICENAME":
+                                        {
+                                            TargetDevice.DeviceName = PD.Value.ToString();
+                                            break;
+                                        }
+                                    case "LOCATION":
+                                        {
+                                            TargetDevice.Location = PD.Value.ToString();
+                                            break;
+                                        }
+                                    case "STARTED":
+                                        {
+                                            TargetDevice.Started = Convert.ToBoolean(PD.Value);
+                                            break;
+                                        }
+                                    case "STATUS":
+                                        {
+                                            TargetDevice.Status = PD.Value.ToString();
+                                            break;
+                                        }
+                                }
                             }
                         }
                     }
-                }
-                catch (Exception ex)
-                {
-                    string Dev1 = ex.Message;
+                    catch (Exception ex)
+                    {
+                        string Dev1 = ex.Message;
+                    }
                 }
             }
             return ReturnValue;
@@ -232,6 +234,10 @@ namespace SystemDeviceDetector
             catch
             {
                 return -1;
+            }
+            finally
+            {
+                process.Dispose();
             }
         }
 

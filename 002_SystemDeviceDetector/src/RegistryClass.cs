@@ -60,29 +60,30 @@ namespace SystemDeviceDetector
 
                 }
 
-                RegistryKey SubReg = Registry.OpenSubKey(subKey);
-
-                if (SubReg == null)
+                using (RegistryKey SubReg = Registry.OpenSubKey(subKey))
                 {
-                    return null;
-                }
-                else
-                {
-                    try
+                    if (SubReg == null)
                     {
-                        if (SubReg.GetValue(KeyName.ToUpper(), null) == null)
-                        {
-                            return null;
-                        }
-                        else
-                        {
-                            return SubReg.GetValue(KeyName.ToUpper());
-                        }
+                        return null;
                     }
-                    catch
+                    else
                     {
+                        try
+                        {
+                            if (SubReg.GetValue(KeyName.ToUpper(), null) == null)
+                            {
+                                return null;
+                            }
+                            else
+                            {
+                                return SubReg.GetValue(KeyName.ToUpper());
+                            }
+                        }
+                        catch
+                        {
+                        }
+                        return null;
                     }
-                    return null;
                 }
 
             }
@@ -151,25 +152,28 @@ namespace SystemDeviceDetector
 
                 if (SubReg == null)
                 {
-                    Registry.CreateSubKey(subKey);
+                    Registry.CreateSubKey(subKey).Close();
                     SubReg = Registry.OpenSubKey(subKey, true);
                 }
 
-                try
+                using (SubReg)
                 {
-                    SubReg.SetValue(KeyName, KeyValue, type);
+                    try
+                    {
+                        SubReg.SetValue(KeyName, KeyValue, type);
 
-                    if (object.Equals(SubReg.GetValue(KeyName), KeyValue))
-                    {
-                        return true;
+                        if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(SubReg.GetValue(KeyName), type == RegistryValueKind.DWord ? Convert.ToInt32(KeyValue) : KeyValue))
+                        {
+                            return true;
+                        }
+                        else
+                        {
+                            return false;
+                        }
                     }
-                    else
-                    {
-                        return false;
-                    }
+                    catch
+                    { }
                 }
-                catch
-                { }
                 return false;
 
             }
@@ -231,13 +235,14 @@ namespace SystemDeviceDetector
 
                 }
 
-                RegistryKey Reg = Registry.OpenSubKey(Key);
-
-                if (Reg == null)
+                using (RegistryKey Reg = Registry.OpenSubKey(Key))
                 {
-                    return null;
+                    if (Reg == null)
+                    {
+                        return null;
+                    }
+                    return Reg.GetSubKeyNames();
                 }
-                return Reg.GetSubKeyNames();
             }
             catch (Exception ex)
             {
@@ -369,7 +374,9 @@ namespace SystemDeviceDetector
                 }
                 try
                 {
-                    string[] SubKeys = Registry.OpenSubKey(Key).GetSubKeyNames();
+                    RegistryKey Parent = Registry.OpenSubKey(Key);
+                    string[] SubKeys = Parent.GetSubKeyNames();
+                    Parent.Close();
                     int i = 0;
                     do
                     {
@@ -476,7 +483,9 @@ namespace SystemDeviceDetector
 
                 try
                 {
-                    string[] SubKeys = Registry.OpenSubKey(Key).GetSubKeyNames();
+                    RegistryKey Parent = Registry.OpenSubKey(Key);
+                    string[] SubKeys = Parent.GetSubKeyNames();
+                    Parent.Close();
                     int i = 0;
                     do
                     {
@@ -584,8 +593,11 @@ namespace SystemDeviceDetector
                 {
                     try
                     {
-                        SubReg = Registry.OpenSubKey(subKey, true);
-                        SubReg.DeleteSubKeyTree(KeyName, false);
+                        SubReg.Close();
+                        using (SubReg = Registry.OpenSubKey(subKey, true))
+                        {
+                            SubReg.DeleteSubKeyTree(KeyName, false);
+                        }
 
                         if (Registry.OpenSubKey(subKey + @"\" + KeyName, false) == null)
                         {
