@@ -173,7 +173,7 @@ uint32_t RegEnumValue(uintptr_t hKey, uint32_t dwIndex, char *lpValueName, uint3
     errno = 0;
     if (hKey == INVALID_HANDLE_VALUE)
         return ERROR_INVALID_HANDLE;
-    if (dwIndex != 0 || Key->Length == 0)
+    if (dwIndex != 0)
         return ERROR_NO_MORE_ITEMS;
     if (*lpcValueName <= 4 || (size_t)*lpcbData < Key->Length)
     {
