@@ -42,8 +42,8 @@ namespace IxviTra
         /// </summary>
         private const int ERROR_NO_MORE_ITEMS = 0x00000103;
         private const int ERROR_SUCCESS = 0x00000000;
-        private const uint DICS_FLAG_GLOBAL = 0x00000001;
-        private const uint DIREG_DEV = 0x00000001;
+        private const int DICS_FLAG_GLOBAL = 0x00000001;
+        private const int DIREG_DEV = 0x00000001;
         private const Int32 KEY_READ = 0x20019;
         /// <summary>
         /// What SetupDiOpenDevRegKey returns for a device key it cannot open.
@@ -236,7 +236,7 @@ namespace IxviTra
                     deviceInfoData.cbSize = Marshal.SizeOf(typeof(SP_DEVINFO_DATA));
                     if (SetupDiEnumDeviceInfo(hDevInfo, i, ref deviceInfoData) > 0)
                     {
-                        UIntPtr hDevRegKey = SetupDiOpenDevRegKey(hDevInfo, ref deviceInfoData, Convert.ToInt32(DIREG_DEV), 0, Convert.ToInt32(DIREG_DEV), KEY_READ);
+                        UIntPtr hDevRegKey = SetupDiOpenDevRegKey(hDevInfo, ref deviceInfoData, DICS_FLAG_GLOBAL, 0, DIREG_DEV, KEY_READ);
                         // A device whose key cannot be opened has no EDID to read and is skipped.
                         if (hDevRegKey == INVALID_HANDLE_VALUE)
                             continue;
@@ -279,13 +279,13 @@ namespace IxviTra
                 Marshal.Copy(lpData, 0, ptrData, lpData.Length);
                 int ptrLength = 1024;
                 uint i = 0;
-                while (Value != (0x00000103))
+                while (Value != ERROR_NO_MORE_ITEMS)
                 {
                     lpcbValueName = 128;
                     ptrLength = 1024;
                     Value = RegEnumValue(hDevRegKey, i, lpValueName, ref lpcbValueName, IntPtr.Zero, IntPtr.Zero, ptrData, ref ptrLength);
                     string Temp = lpValueName.ToString();
-                    if (Value == 0 && Temp.Contains("EDID") && (ptrLength >= 1))
+                    if (Value == ERROR_SUCCESS && Temp.Contains("EDID") && (ptrLength >= 1))
                     {
                         // Decoding reads fixed offsets up to byte 107, so a value shorter than 108
                         // bytes throws and is handled by the catch below.
@@ -348,21 +348,21 @@ namespace IxviTra
                         MonitorInfor.ManufacturerID = System.Text.Encoding.ASCII.GetString(temp);
                         // The product code is little-endian and printed high byte first: byte 10 =
                         // 0x34 and byte 11 = 0x12 give "0x1234".
-                        MonitorInfor.ProductID = "0x" + (output[11].ToString("X2")) + (output[10].ToString("X2"));
+                        MonitorInfor.ProductID = "0x" + output[11].ToString("X2") + output[10].ToString("X2");
                         MonitorInfor.VESA_MonitorID = (MonitorInfor.ManufacturerID + MonitorInfor.ProductID).Replace("0x", string.Empty);
                         // Byte 16 is the week, printed with two digits, and byte 17 counts years
                         // from 1990.
-                        MonitorInfor.ManufactureWeek = (output[16].ToString("00")) + "/" + (output[17] + 1990);
+                        MonitorInfor.ManufactureWeek = output[16].ToString("00") + "/" + (output[17] + 1990);
 
                         int Horizontal = 0;
                         int Vertical = 0;
                         // Active size from the first detailed timing block at byte 54: low 8 bits
                         // at 56 and 59, high 4 bits in the top nibbles of 58 and 61; bytes 0x80,
                         // 0x70, 0x38, 0x40 give 1792+128 by 1024+56, so "1920x1080".
-                        Horizontal = (Convert.ToInt32(output[58]) & 0xf0) << 4;
-                        Horizontal += Convert.ToInt32(output[56]);
-                        Vertical = (Convert.ToInt32(output[61]) & 0xf0) << 4;
-                        Vertical += Convert.ToInt32(output[59]);
+                        Horizontal = (output[58] & 0xf0) << 4;
+                        Horizontal += output[56];
+                        Vertical = (output[61] & 0xf0) << 4;
+                        Vertical += output[59];
                         MonitorInfor.MaximumResolution = Horizontal.ToString() + "x" + Vertical.ToString();
                         MonitorInfor.FullEDID = BitConverter.ToString(output);
                     }
