@@ -129,10 +129,10 @@ namespace IxviTra
         internal static extern int SetupDiEnumDeviceInfo(
                         IntPtr DeviceInfoSet,
                         int MemberIndex,
-                        ref SP_DEVINFO_DATA DeviceInterfaceData);
+                        ref SP_DEVINFO_DATA DeviceInfoData);
 
         [DllImport("Setupapi", CharSet = CharSet.Auto, SetLastError = true)]
-        public static extern UIntPtr SetupDiOpenDevRegKey(IntPtr hDeviceInfoSet, ref SP_DEVINFO_DATA deviceInfoData, int scope, int hwProfile, int parameterRegistryValueKind, int samDesired);
+        public static extern UIntPtr SetupDiOpenDevRegKey(IntPtr hDeviceInfoSet, ref SP_DEVINFO_DATA deviceInfoData, int scope, int hwProfile, int keyType, int samDesired);
 
         /// <summary>
         /// With a null device name this enumerates adapters; with an adapter's DeviceName it
@@ -272,20 +272,20 @@ namespace IxviTra
             {
                 MonitorInforStruct MonitorInfor = null;
                 uint lpcbValueName = 128;
-                uint Value = 1;
+                uint ErrorCode = 1;
                 StringBuilder lpValueName = new StringBuilder(128);
                 byte[] lpData = new byte[1024];
                 IntPtr ptrData = Marshal.AllocHGlobal(lpData.Length);
                 Marshal.Copy(lpData, 0, ptrData, lpData.Length);
                 int ptrLength = 1024;
                 uint i = 0;
-                while (Value != ERROR_NO_MORE_ITEMS)
+                while (ErrorCode != ERROR_NO_MORE_ITEMS)
                 {
                     lpcbValueName = 128;
                     ptrLength = 1024;
-                    Value = RegEnumValue(hDevRegKey, i, lpValueName, ref lpcbValueName, IntPtr.Zero, IntPtr.Zero, ptrData, ref ptrLength);
-                    string Temp = lpValueName.ToString();
-                    if (Value == ERROR_SUCCESS && Temp.Contains("EDID") && (ptrLength >= 1))
+                    ErrorCode = RegEnumValue(hDevRegKey, i, lpValueName, ref lpcbValueName, IntPtr.Zero, IntPtr.Zero, ptrData, ref ptrLength);
+                    string ValueName = lpValueName.ToString();
+                    if (ErrorCode == ERROR_SUCCESS && ValueName.Contains("EDID") && (ptrLength >= 1))
                     {
                         // Decoding reads fixed offsets up to byte 107, so a value shorter than 108
                         // bytes throws and is handled by the catch below.
@@ -294,39 +294,39 @@ namespace IxviTra
                         // ASCII gives one character per byte, so string offsets equal byte
                         // offsets; bytes above 127 become '?', which the text fields strip along
                         // with NULs.
-                        string a = System.Text.Encoding.ASCII.GetString(output);
+                        string EDIDText = System.Text.Encoding.ASCII.GetString(output);
                         MonitorInfor = new MonitorInforStruct();
                         // Byte 75 is the tag of the descriptor block starting at byte 72; 255
                         // (0xFF) marks a text serial number whose characters begin at byte 77.
-                        int Num = output[75];
-                        if (Num == 255)
+                        int DescriptorTag = output[75];
+                        if (DescriptorTag == 255)
                         {
-                            MonitorInfor.SerialNumber = a.Substring(77, 13).Trim().Replace("\0", string.Empty).Replace("?", string.Empty);
+                            MonitorInfor.SerialNumber = EDIDText.Substring(77, 13).Trim().Replace("\0", string.Empty).Replace("?", string.Empty);
                         }
                         else
                         {
                             // Otherwise the serial is the little-endian 32-bit number at bytes 12
                             // to 15: hex bytes 78 56 34 12 give 0x12345678, printed as 305419896.
-                            uint int32 = 0;
-                            int32 = (uint)output[15] << 24;
-                            int32 = int32 + ((uint)output[14] << 16);
-                            int32 = int32 + ((uint)output[13] << 8);
-                            int32 = int32 + output[12];
-                            MonitorInfor.SerialNumber = int32.ToString();
+                            uint Serial = 0;
+                            Serial = (uint)output[15] << 24;
+                            Serial = Serial + ((uint)output[14] << 16);
+                            Serial = Serial + ((uint)output[13] << 8);
+                            Serial = Serial + output[12];
+                            MonitorInfor.SerialNumber = Serial.ToString();
                         }
 
                         // Byte 93 tags the block starting at byte 90: 252 (0xFC) holds the monitor
                         // name, 254 (0xFE) free text stored as Manufacturer; either text starts at
                         // byte 95 and 13 characters are taken.
-                        Num = output[93];
-                        switch (Num)
+                        DescriptorTag = output[93];
+                        switch (DescriptorTag)
                         {
                             case 252:
-                                MonitorInfor.Name = a.Substring(95, 13).Trim().Replace("\0", string.Empty).Replace("?", string.Empty);
+                                MonitorInfor.Name = EDIDText.Substring(95, 13).Trim().Replace("\0", string.Empty).Replace("?", string.Empty);
                                 MonitorInfor.Manufacturer = "";
                                 break;
                             case 254:
-                                MonitorInfor.Manufacturer = a.Substring(95, 13).Trim().Replace("\0", string.Empty).Replace("?", string.Empty);
+                                MonitorInfor.Manufacturer = EDIDText.Substring(95, 13).Trim().Replace("\0", string.Empty).Replace("?", string.Empty);
                                 MonitorInfor.Name = "";
                                 break;
                             default:
@@ -337,15 +337,15 @@ namespace IxviTra
 
                         // Bytes 8 and 9 pack three 5-bit letters where 1 means 'A', so adding 64
                         // gives ASCII; hex bytes 04 21 yield 1, 1, 1 and decode to "AAA".
-                        byte[] temp = new byte[3];
-                        temp[0] = Convert.ToByte((output[8] & 0x7C) >> 2);
-                        temp[0] += 64;
-                        temp[1] = Convert.ToByte((output[8] & 0x3) << 3);
-                        temp[1] += Convert.ToByte((output[9] & 0xE0) >> 5);
-                        temp[1] += 64;
-                        temp[2] = Convert.ToByte(output[9] & 0x1F);
-                        temp[2] += 64;
-                        MonitorInfor.ManufacturerID = System.Text.Encoding.ASCII.GetString(temp);
+                        byte[] ManufacturerLetters = new byte[3];
+                        ManufacturerLetters[0] = Convert.ToByte((output[8] & 0x7C) >> 2);
+                        ManufacturerLetters[0] += 64;
+                        ManufacturerLetters[1] = Convert.ToByte((output[8] & 0x3) << 3);
+                        ManufacturerLetters[1] += Convert.ToByte((output[9] & 0xE0) >> 5);
+                        ManufacturerLetters[1] += 64;
+                        ManufacturerLetters[2] = Convert.ToByte(output[9] & 0x1F);
+                        ManufacturerLetters[2] += 64;
+                        MonitorInfor.ManufacturerID = System.Text.Encoding.ASCII.GetString(ManufacturerLetters);
                         // The product code is little-endian and printed high byte first: byte 10 =
                         // 0x34 and byte 11 = 0x12 give "0x1234".
                         MonitorInfor.ProductID = "0x" + output[11].ToString("X2") + output[10].ToString("X2");
