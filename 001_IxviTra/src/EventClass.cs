@@ -21,10 +21,10 @@ namespace IxviTra
         /// </summary>
         private static bool ShowWriteEventLog = true;
         // This value is used as the Event Viewer log name
-        private static string EvenLogName = "DRARIRO Motion Platform Maintenance Kit";
+        private static string EventLogName = "DRARIRO Motion Platform Maintenance Kit";
         // To register a new source under the Application event log 
         // SourceName must be unique
-        private static string EvenSourceName = "DALMEMEX";
+        private static string EventSourceName = "DALMEMEX";
         static bool Is64BitSystem = false;
 
         /// <summary>
@@ -63,32 +63,32 @@ namespace IxviTra
             }
         }
 
-        public static void WriteEventLog(string EvenMessage, EventLogEntryType EventType)
+        public static void WriteEventLog(string EventMessage, EventLogEntryType EventType)
         {
-            WriteEventLog(EvenMessage, EventType, false);
+            WriteEventLog(EventMessage, EventType, false);
         }
 
-        public static void WriteEventLog(string EvenMessage, EventLogEntryType EventType, bool IsShow)
+        public static void WriteEventLog(string EventMessage, EventLogEntryType EventType, bool IsShow)
         {
             try
             {
                 if (EventLogRegistryExist())
                 {
-                    using (EventLog EvenLog = new EventLog(EvenLogName))
+                    using (EventLog Log = new EventLog(EventLogName))
                     {
                         //If source name not exist then create a new one.
-                        if (!EventLog.SourceExists(EvenSourceName))
+                        if (!EventLog.SourceExists(EventSourceName))
                         {
-                            EventSourceCreationData Source = new EventSourceCreationData(EvenSourceName, EvenLogName);
+                            EventSourceCreationData Source = new EventSourceCreationData(EventSourceName, EventLogName);
                             // Registering a source writes under HKLM, which needs administrative
                             // rights; without them this throws and surfaces as "Tool failed".
                             EventLog.CreateEventSource(Source);
                         }
 
-                        EvenLog.Source = EvenSourceName;
-                        EvenMessage = EvenMessage + "\n\n" + Application.ProductName + "Version:" + Application.ProductVersion;
-                        EvenLog.WriteEntry(EvenMessage, EventType);
-                        EvenLog.Close();
+                        Log.Source = EventSourceName;
+                        EventMessage = EventMessage + "\n\n" + Application.ProductName + "Version:" + Application.ProductVersion;
+                        Log.WriteEntry(EventMessage, EventType);
+                        Log.Close();
                     }
                 }
                 // The box appears only when asked for and only once, whether or not the entry was
@@ -97,7 +97,7 @@ namespace IxviTra
                 {
                     if (ShowWriteEventLog)
                     {
-                        TopMostMessageBoxClass.Show("Error detected!\n\nPlease see the Windows Event Logger to know more details.", EvenSourceName, MessageBoxIcon.Error);
+                        TopMostMessageBoxClass.Show("Error detected!\n\nPlease see the Windows Event Logger to know more details.", EventSourceName, MessageBoxIcon.Error);
                         ShowWriteEventLog = false;
                     }
                 }
@@ -112,44 +112,44 @@ namespace IxviTra
         /// Logs without a message box and then exits with code 0, so a caller never resumes after
         /// this call.
         /// </summary>
-        public static void WriteEventLog(Exception EvenMessage)
+        public static void WriteEventLog(Exception Error)
         {
-            WriteEventLog(EvenMessage, false);
+            WriteEventLog(Error, false);
             Environment.Exit(0);
         }
 
-        public static void WriteEventLog(Exception EvenMessage, bool IsShow)
+        public static void WriteEventLog(Exception Error, bool IsShow)
         {
             try
             {
                 if (EventLogRegistryExist())
                 {
-                    using (EventLog EvenLog = new EventLog(EvenLogName))
+                    using (EventLog Log = new EventLog(EventLogName))
                     {
                         //If source name not exist then create a new one.
-                        if (!EventLog.SourceExists(EvenSourceName))
+                        if (!EventLog.SourceExists(EventSourceName))
                         {
-                            EventSourceCreationData Source = new EventSourceCreationData(EvenSourceName, EvenLogName);
+                            EventSourceCreationData Source = new EventSourceCreationData(EventSourceName, EventLogName);
                             EventLog.CreateEventSource(Source);
                         }
 
-                        EvenLog.Source = EvenSourceName;
+                        Log.Source = EventSourceName;
                         // Entry text is the message, the exception's Source and its stack trace on
                         // separate lines, then the product name and version.
-                        string EventMessage = EvenMessage.Message + "\n";
-                        EventMessage += EvenMessage.Source;
+                        string EventMessage = Error.Message + "\n";
+                        EventMessage += Error.Source;
                         EventMessage += "\n";
-                        EventMessage += EvenMessage.StackTrace;
+                        EventMessage += Error.StackTrace;
                         EventMessage = EventMessage + "\n\n" + Application.ProductName + "Version:" + Application.ProductVersion;
-                        EvenLog.WriteEntry(EventMessage, EventLogEntryType.Error);
-                        EvenLog.Close();
+                        Log.WriteEntry(EventMessage, EventLogEntryType.Error);
+                        Log.Close();
                     }
                 }
                 if (IsShow)
                 {
                     if (ShowWriteEventLog)
                     {
-                        TopMostMessageBoxClass.Show("Error detected!\n\nPlease see the Windows Event Logger to know more details.", EvenSourceName, MessageBoxIcon.Error);
+                        TopMostMessageBoxClass.Show("Error detected!\n\nPlease see the Windows Event Logger to know more details.", EventSourceName, MessageBoxIcon.Error);
                         ShowWriteEventLog = false;
                     }
                 }

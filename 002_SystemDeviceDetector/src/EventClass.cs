@@ -11,8 +11,8 @@ namespace SystemDeviceDetector
     {
         //var
         private static bool ShowWriteEventLog = true;
-        private static string EvenLogName = @"DRARIRO Motion Platform Maintenance Kit";
-        private static string EvenSourceName = @"DALMEMEX";
+        private static string EventLogName = @"DRARIRO Motion Platform Maintenance Kit";
+        private static string EventSourceName = @"DALMEMEX";
         private static bool Is64BitSystem = false;
 
         //func
@@ -52,38 +52,38 @@ namespace SystemDeviceDetector
         /// <summary>
         /// To write message into event viewer
         /// </summary>
-        /// <param name="EvenMessage"></param>
+        /// <param name="EventMessage"></param>
         /// <param name="EventType"></param>
-        public static void WriteEventLog(string EvenMessage, EventLogEntryType EventType)
+        public static void WriteEventLog(string EventMessage, EventLogEntryType EventType)
         {
-            WriteEventLog(EvenMessage, EventType, false);
+            WriteEventLog(EventMessage, EventType, false);
         }
 
         /// <summary>
         /// To write message into event viewer with option to show the message box
         /// </summary>
-        /// <param name="EvenMessage"></param>
+        /// <param name="EventMessage"></param>
         /// <param name="EventType"></param>
         /// <param name="IsShow"></param>
-        public static void WriteEventLog(string EvenMessage, EventLogEntryType EventType, bool IsShow)
+        public static void WriteEventLog(string EventMessage, EventLogEntryType EventType, bool IsShow)
         {
             try
             {
 
                 if (EventLogRegistryExist())
                 {
-                    using (EventLog Log = new EventLog(EvenLogName))
+                    using (EventLog Log = new EventLog(EventLogName))
                     {
-                        if (!EventLog.SourceExists(EvenSourceName))
+                        if (!EventLog.SourceExists(EventSourceName))
                         {
-                            EventLog.CreateEventSource(new EventSourceCreationData(EvenSourceName, EvenLogName));
+                            EventLog.CreateEventSource(new EventSourceCreationData(EventSourceName, EventLogName));
                         }
 
-                        Log.Source = EvenSourceName;
+                        Log.Source = EventSourceName;
 
-                        EvenMessage += "\n\n" + System.Windows.Forms.Application.ProductName + "Version:" + System.Windows.Forms.Application.ProductVersion;
+                        EventMessage += "\n\n" + System.Windows.Forms.Application.ProductName + "Version:" + System.Windows.Forms.Application.ProductVersion;
 
-                        Log.WriteEntry(EvenMessage, EventType);
+                        Log.WriteEntry(EventMessage, EventType);
 
                         Log.Close();
                     }
@@ -91,7 +91,7 @@ namespace SystemDeviceDetector
 
                 if (IsShow && ShowWriteEventLog)
                 {
-                    TopMostMessageBoxClass.Show("Error detected!\n\nPlease see the Windows Event Logger to know more details.", EvenSourceName, System.Windows.Forms.MessageBoxIcon.Error);
+                    TopMostMessageBoxClass.Show("Error detected!\n\nPlease see the Windows Event Logger to know more details.", EventSourceName, System.Windows.Forms.MessageBoxIcon.Error);
                     ShowWriteEventLog = false;
                 }
             }
@@ -104,36 +104,36 @@ namespace SystemDeviceDetector
         /// <summary>
         /// To write the system bug message (error type) into event viewer's application events
         /// </summary>
-        /// <param name="EvenMessage"></param>
-        public static void WriteEventLog(System.Exception EvenMessage)
+        /// <param name="Error"></param>
+        public static void WriteEventLog(System.Exception Error)
         {
-            WriteEventLog(EvenMessage, false);
+            WriteEventLog(Error, false);
         }
 
         /// <summary>
         /// To write the system bug message into event viewer's application events
         /// </summary>
-        /// <param name="EvenMessage"></param>
+        /// <param name="Error"></param>
         /// <param name="IsShow"></param>
-        public static void WriteEventLog(System.Exception EvenMessage, bool IsShow)
+        public static void WriteEventLog(System.Exception Error, bool IsShow)
         {
             try
             {
                 if (EventLogRegistryExist())
                 {
-                    using (EventLog Log = new EventLog(EvenLogName))
+                    using (EventLog Log = new EventLog(EventLogName))
                     {
-                        if (!EventLog.SourceExists(EvenSourceName))
+                        if (!EventLog.SourceExists(EventSourceName))
                         {
-                            EventLog.CreateEventSource(new EventSourceCreationData(EvenSourceName, EvenLogName));
+                            EventLog.CreateEventSource(new EventSourceCreationData(EventSourceName, EventLogName));
                         }
 
-                        Log.Source = EvenSourceName;
+                        Log.Source = EventSourceName;
 
-                        string Message = EvenMessage.Message + "\n";
-                        Message += EvenMessage.Source;
+                        string Message = Error.Message + "\n";
+                        Message += Error.Source;
                         Message += "\n";
-                        Message += EvenMessage.StackTrace;
+                        Message += Error.StackTrace;
 
                         Message = Message + "\n\n" + System.Windows.Forms.Application.ProductName + "Version:" + System.Windows.Forms.Application.ProductVersion;
 
@@ -145,7 +145,7 @@ namespace SystemDeviceDetector
 
                 if (IsShow && ShowWriteEventLog)
                 {
-                    TopMostMessageBoxClass.Show("Error detected!\n\nPlease see the Windows Event Logger to know more details.", EvenSourceName, System.Windows.Forms.MessageBoxIcon.Error);
+                    TopMostMessageBoxClass.Show("Error detected!\n\nPlease see the Windows Event Logger to know more details.", EventSourceName, System.Windows.Forms.MessageBoxIcon.Error);
                     ShowWriteEventLog = false;
                 }
             }
