@@ -19,8 +19,6 @@ namespace IxviTra
 
         protected override void OnDrawNode(DrawTreeNodeEventArgs e)
         {
-            TreeNodeStates state = e.State;
-
             Font nodeFont = e.Node.NodeFont;
             if (nodeFont == null)
                 nodeFont = e.Node.TreeView.Font;

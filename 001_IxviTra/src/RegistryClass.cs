@@ -148,8 +148,7 @@ namespace IxviTra
                         // DWORD and compares equal, as does a string, and a byte[] or string[] comes
                         // back as a new array that is compared item by item.
                         regKeyCur.SetValue(KeyName, KeyValue);
-                        object ob = regKeyCur.GetValue(KeyName);
-                        if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(ob, KeyValue))
+                        if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(regKeyCur.GetValue(KeyName), KeyValue))
                             return true;
                         else
                             return false;
@@ -226,7 +225,6 @@ namespace IxviTra
         /// </summary>
         public static string[] ReadRegistryValueNames(RegistryType RegistryType, string Key)
         {
-            string[] Result = null;
             try
             {
                 RegistryKey regKey = null;
@@ -263,8 +261,7 @@ namespace IxviTra
                     if (regKeyCur == null)
                         return null;
 
-                    Result = regKeyCur.GetValueNames();
-                    return Result;
+                    return regKeyCur.GetValueNames();
                 }
             }
             catch (Exception ex)

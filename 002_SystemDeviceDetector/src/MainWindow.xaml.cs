@@ -151,10 +151,7 @@ namespace SystemDeviceDetector
                             }
                         }
                     }
-                    catch (Exception ex)
-                    {
-                        string Dev1 = ex.Message;
-                    }
+                    catch { }
                 }
             }
             return ReturnValue;
@@ -248,16 +245,16 @@ namespace SystemDeviceDetector
         {
             try
             {
-                string SoureWrite = "System Device Detetion";
+                string SourceWrite = "System Device Detetion";
                 string LogWrite = "System";
                 string EventMessage = "System Detected the \"" + TargetDevice.DeviceName + "\" be found at " + TargetDevice.Location + "\n\nCurrent Test Counter is " + CurrentCount.ToString() + "\nDetected Counter is " + DetectCount.ToString();
 
-                if (!EventLog.SourceExists(SoureWrite))
+                if (!EventLog.SourceExists(SourceWrite))
                 {
-                    EventLog.CreateEventSource(SoureWrite, LogWrite);
+                    EventLog.CreateEventSource(SourceWrite, LogWrite);
                 }
 
-                EventLog.WriteEntry(SoureWrite, EventMessage);
+                EventLog.WriteEntry(SourceWrite, EventMessage);
             }
             catch (Exception ex)
             {

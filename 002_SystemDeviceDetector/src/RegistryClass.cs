@@ -381,7 +381,7 @@ namespace SystemDeviceDetector
                     do
                     {
                         string SubKey = SubKeys[i];
-                        string keyPath = SearchRegistryValue(RegistryType, (Key + @"\") + SubKey, KeyName, ref KeyValue);
+                        string keyPath = SearchRegistryValue(RegistryType, Key + @"\" + SubKey, KeyName, ref KeyValue);
 
                         if (!string.IsNullOrEmpty(keyPath))
                         {
